@@ -54,11 +54,11 @@ namespace VelvaDex
 
                 var sid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
                 //Give everyone modify rights
-                System.IO.DirectoryInfo uio = new System.IO.DirectoryInfo(strfldr);
-                System.Security.AccessControl.DirectorySecurity dSecurity = uio.GetAccessControl();
+                System.IO.DirectoryInfo folderInfo = new System.IO.DirectoryInfo(strfldr);
+                System.Security.AccessControl.DirectorySecurity dSecurity = folderInfo.GetAccessControl();
                 dSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(sid, System.Security.AccessControl.FileSystemRights.Modify,
                     System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow));
-                uio.SetAccessControl(dSecurity);
+                folderInfo.SetAccessControl(dSecurity);
                 if (myPath.ToUpper().Trim() == "LOROC")
                 {
                     if (System.IO.File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\LOROC\\pgld.srs"))
