@@ -22,11 +22,11 @@ namespace VelvaDex
                         System.IO.File.AppendAllText(@"C:\velvadex.txt", "# of items" + args.Length.ToString() + "\r\n");
                         if (args.Length > 0)
 
-                            System.IO.File.AppendAllText(@"C:\velvadex.txt", "arg1=" + args[0].ToString() + "\r\n");
+                            System.IO.File.AppendAllText(@"C:\velvadex.txt", "arg1=" + args[0] + "\r\n");
                     }
                     catch (Exception innerError)
                     {
-                        Console.Write(innerError.Message.ToString());
+                        Console.Write(innerError.Message);
                         Environment.Exit(0);
                     }
                 }
